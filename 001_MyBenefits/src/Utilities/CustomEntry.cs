@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace MyBenefits.Utilities
+{
+   public class CustomEntry : Entry
+    {
+        public CustomEntry()
+        {
+
+        }
+    }
+}
