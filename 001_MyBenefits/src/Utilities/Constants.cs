@@ -20,6 +20,7 @@ namespace MyBenefits.Utilities
 
         public static string PhoneNumber = "PhoneNumber";
         public static string isFIS = "isFIS";
+        public static string isWELSAVO = "isWELSAVO";
         public static string PresentVersion = "0";
         public static string LatestVersion = "0";
 

@@ -1,4 +1,3 @@
-using MyBenefits.PlatformSpecific;
 using MyBenefits.Services.Models;
 using MyBenefits.Utilities;
 using OTCCheck.ViewModels;
