@@ -93,7 +93,10 @@ namespace Android
                 try { queue.Add(action); } catch (InvalidOperationException) { }
         }
 
-        internal void Invoke(Action action)
+        /// <summary>
+        /// Runs the action on the main thread and waits for it.
+        /// </summary>
+        public void Invoke(Action action)
         {
             if (!IsInvokeRequired)
             {
@@ -170,9 +173,12 @@ namespace Android
 
         static Page Leaf(Page page) => page is IPageContainer<Page> container && container.CurrentPage != null ? Leaf(container.CurrentPage) : page;
 
-        // What the platform's renderers do for the app: web views load, date pickers open on focus.
+        // What the platform's renderers do for the app: elements are platform-enabled, web views
+        // load, date pickers open on focus.
         void Attach(Page page)
         {
+            foreach (var element in Descendants(page).OfType<VisualElement>())
+                element.IsPlatformEnabled = true;
             foreach (var webView in WebViews(page))
                 Renderer(webView);
             foreach (var picker in Descendants(page).OfType<DatePicker>())
@@ -269,12 +275,16 @@ namespace Android
                 var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                 if (tap != null)
                 {
-                    var label = name ?? (names.TryGetValue(tap, out var tapName) ? tapName : null) ?? Descendants(view).Select(TextOf).FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? Descendants(view).OfType<Image>().Select(i => ImageFile(i.Source)).FirstOrDefault(f => f != null);
-                    targets.Add(new Target { Kind = "tap", Name = label, Element = view, Act = () => tap.SendTapped(view) });
+                    var shows = Descendants(view).Select(TextOf).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+                    var label = name ?? (names.TryGetValue(tap, out var tapName) ? tapName : null) ?? shows ?? Descendants(view).OfType<Image>().Select(i => ImageFile(i.Source)).FirstOrDefault(f => f != null);
+                    targets.Add(new Target { Kind = "tap", Name = label, Text = shows != label ? shows : null, Element = view, Act = () => tap.SendTapped(view) });
                 }
             }
             switch (element)
             {
+                case Image image when ImageFile(image.Source) != null:
+                    targets.Add(new Target { Kind = "image", Text = ImageFile(image.Source), Element = image });
+                    break;
                 case Label label when !string.IsNullOrEmpty(text):
                     targets.Add(new Target { Kind = "text", Text = text, Element = label });
                     break;

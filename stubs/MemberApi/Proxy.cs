@@ -1,6 +1,7 @@
 // Stand-in for the benefits API servers and the member portal. An HTTP proxy on 127.0.0.1 that
 // answers CONNECT for their hosts itself, with a certificate authority of its own made at start.
-// Usage: MemberApi STATE_FOLDER — writes ca.pem and port there once it listens.
+// Usage: MemberApi STATE_FOLDER — keeps store.json there, and writes ca.pem and port there once
+// it listens.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -38,7 +39,7 @@ namespace MemberApi
         static async Task Main(string[] args)
         {
             var state = args[0];
-            servers = new Servers(Path.Combine(AppContext.BaseDirectory, "data.json"));
+            servers = new Servers(Path.Combine(AppContext.BaseDirectory, "data.json"), Path.Combine(state, "store.json"));
             using (var key = RSA.Create(2048))
             {
                 var request = new CertificateRequest("CN=MemberApi stand-in authority", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -118,7 +119,7 @@ namespace MemberApi
             request.Body = Encoding.UTF8.GetString(body);
             var response = Array.IndexOf(ApiHosts, host) >= 0 ? servers.Api(request) : servers.Portal(request);
             var bytes = Encoding.UTF8.GetBytes(response.Body);
-            await Write(stream, $"HTTP/1.1 {response.Status} {(response.Status == 200 ? "OK" : response.Status == 302 ? "Found" : "Not Found")}\r\n" +
+            await Write(stream, $"HTTP/1.1 {response.Status} {((HttpStatusCode)response.Status)}\r\n" +
                 (response.Location != null ? "Location: " + response.Location + "\r\n" : "") +
                 $"Content-Type: {response.ContentType}; charset=utf-8\r\nContent-Length: {bytes.Length}\r\n\r\n");
             await stream.WriteAsync(bytes, 0, bytes.Length);

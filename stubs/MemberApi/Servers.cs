@@ -13,10 +13,27 @@ namespace MemberApi
     class Servers
     {
         readonly JObject data;
+        readonly string storeFile;
         readonly Dictionary<string, JObject> devices = new Dictionary<string, JObject>();
         readonly Dictionary<string, JObject> envelopes = new Dictionary<string, JObject>();
 
-        public Servers(string dataFile) => data = JObject.Parse(File.ReadAllText(dataFile));
+        /// <summary>
+        /// What the app sends (devices, redirect envelopes) is kept in the store file, so it lasts
+        /// across restarts.
+        /// </summary>
+        public Servers(string dataFile, string storeFile)
+        {
+            data = JObject.Parse(File.ReadAllText(dataFile));
+            this.storeFile = storeFile;
+            if (File.Exists(storeFile))
+            {
+                var store = JObject.Parse(File.ReadAllText(storeFile));
+                devices = store["devices"].ToObject<Dictionary<string, JObject>>();
+                envelopes = store["envelopes"].ToObject<Dictionary<string, JObject>>();
+            }
+        }
+
+        void Save() => File.WriteAllText(storeFile, JsonConvert.SerializeObject(new { devices, envelopes }));
 
         static Response Json(object model, string error = null) => new Response
         {
@@ -55,13 +72,17 @@ namespace MemberApi
                         if (string.IsNullOrEmpty(deviceId))
                             return Json(null, "deviceId is required");
                         devices[deviceId] = sent;
+                        Save();
                         return Json(sent);
                     case "GET Mobile/GetDeviceDetailsByDeviceId":
                         return devices.TryGetValue(Part(2), out var device) ? Json(device) : Json(null, "Device not found");
                     case "POST Login/InsertRedirectEnvlope":
                         var envelope = JObject.Parse(request.Body);
+                        if (data["phones"][(string)envelope["TargetSubDomain"]] == null)
+                            return new Response { Status = 404, Body = "{}" };
                         var token = Token();
                         envelopes[token] = envelope;
+                        Save();
                         return Json(new { targetCarrierId = 1, targetSubDomain = envelope["TargetSubDomain"], redirectionToken = token });
                     case "GET Mobile/GetProductDetailsByUPCCode":
                         return Product(Part(2), Part(3), Part(4));
@@ -72,11 +93,11 @@ namespace MemberApi
 
         Response Product(string upc, string deviceId, string retailer)
         {
-            if (!devices.TryGetValue(deviceId, out var device) || string.IsNullOrEmpty((string)device["deviceDomain"]))
+            if (!devices.TryGetValue(deviceId, out var device))
                 return Json(null, "Device not registered");
             var product = data["products"][upc];
             if (product == null)
-                return Json(null, "Product not found");
+                return new Response { Status = 204 };
             var subDomain = (string)device["deviceDomain"];
             var retailers = product["retailers"].Select(r => (string)r).ToList();
             var eligible = product["subDomains"].Any(s => (string)s == subDomain) && (retailers.Count == 0 || retailers.Contains(retailer, StringComparer.OrdinalIgnoreCase));
@@ -115,6 +136,7 @@ namespace MemberApi
                     device["insuranceNbr"] = inner["insuranceNbr"];
                     device["deviceJITToken"] = Token();
                     device["deviceJITTokenExpiry"] = DateTime.UtcNow.AddDays(30);
+                    Save();
                     var path = Regex.Match(request.Query, "redirectPath=([^&]*)").Groups[1].Value;
                     return Page(envelope["TargetSubDomain"] + " member portal " + Uri.UnescapeDataString(path));
                 }

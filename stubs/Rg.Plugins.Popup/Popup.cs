@@ -1,12 +1,10 @@
 // Stand-in for Rg.Plugins.Popup: a page shown on top of the app's pages, and the stack that holds
 // them. The phone (stubs/Android) shows the stack's pages and sends a tap outside to the top one.
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace Rg.Plugins.Popup.Pages
 {
@@ -52,8 +50,7 @@ namespace Rg.Plugins.Popup.Services
             public Task PushAsync(PopupPage page, bool animate = true)
             {
                 // The popup's own Navigation reaches the app's navigation stack.
-                var proxy = (NavigationProxy)typeof(NavigableElement).GetProperty("NavigationProxy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-                proxy.Inner = Application.Current.MainPage.Navigation;
+                page.NavigationProxy.Inner = Application.Current.MainPage.Navigation;
                 stack.Add(page);
                 return Task.CompletedTask;
             }

@@ -35,16 +35,15 @@ namespace MyBenefits.Views
                 await DisplayAlert("Enter UPC code", "Please enter the UPC code", "Ok");
                 return;
             }
+            if (upc.Text.Length < 2)
+            {
+                await DisplayAlert("Validate", "UPC is more than 1 character, please enter correct UPC", "OK");
+                return;
+            }
             var regex = new Regex(@"^-?[0-9][0-9,\.]+$");
             if (!regex.IsMatch(upc.Text) || upc.Text.Length > 16)
             {
                 await DisplayAlert("Validate", "Only a maximum of 16 digits are allowed for the product's UPC", "OK");
-                return;
-            }
-
-            if (upc.Text.Length < 2)
-            {
-                await DisplayAlert("Validate", "UPC is more than 1 character, please enter correct UPC", "OK");
                 return;
             }
             try
