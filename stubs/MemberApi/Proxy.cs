@@ -12,6 +12,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace MemberApi
@@ -119,7 +120,7 @@ namespace MemberApi
             request.Body = Encoding.UTF8.GetString(body);
             var response = Array.IndexOf(ApiHosts, host) >= 0 ? servers.Api(request) : servers.Portal(request);
             var bytes = Encoding.UTF8.GetBytes(response.Body);
-            await Write(stream, $"HTTP/1.1 {response.Status} {((HttpStatusCode)response.Status)}\r\n" +
+            await Write(stream, $"HTTP/1.1 {response.Status} {Regex.Replace(((HttpStatusCode)response.Status).ToString(), "(?<=[a-z])(?=[A-Z])", " ")}\r\n" +
                 (response.Location != null ? "Location: " + response.Location + "\r\n" : "") +
                 $"Content-Type: {response.ContentType}; charset=utf-8\r\nContent-Length: {bytes.Length}\r\n\r\n");
             await stream.WriteAsync(bytes, 0, bytes.Length);

@@ -47,7 +47,7 @@ namespace MemberApi
             lock (this)
             {
                 var parts = request.Path.Split('/').Skip(2).ToArray();
-                var route = request.Method + " " + string.Join("/", parts.Take(2));
+                var route = request.Path.StartsWith("/api/") ? request.Method + " " + string.Join("/", parts.Take(2)) : "";
                 string Part(int i) => parts.Length > i ? parts[i] : "";
                 switch (route)
                 {

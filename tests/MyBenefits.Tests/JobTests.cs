@@ -118,6 +118,7 @@ namespace MyBenefits.Tests
             phone.Do("type upc 12345678901234567", "tap Search").Wait("Only a maximum of 16 digits").Do("answer OK");
             phone.Do("type upc 5", "tap Search").Wait("UPC is more than 1 character").Do("answer OK");
             phone.Do("type upc 036000291452", "tap Search").Wait("=== ProductView").Wait("Vitamin D3");
+            phone.Do("back").Wait("=== WebViewUrl");
         }
 
         [Fact]
