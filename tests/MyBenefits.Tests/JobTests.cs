@@ -125,7 +125,9 @@ namespace MyBenefits.Tests
         public void Scanner_ScanTorchHelpAndUpc()
         {
             using var phone = TestPhone.Launch().SignIn("NB1001");
-            phone.Do("open https://alphaplan.memberportal.example/scanner").Wait("camera [scanView] scanning");
+            // The portal's page for the link still loads behind the scanner; once it has, the
+            // pages under the scanner are trimmed to the portal.
+            phone.Do("open https://alphaplan.memberportal.example/scanner").Wait("camera [scanView] scanning").Do("wait 1");
             phone.Do("tap flashBtn").Wait("torch on").Do("tap flashBtn").Wait("scanning\n");
             phone.Do("tap help").Wait("=== FAQ").Do("back").Wait("=== ScannerView");
             phone.Do("tap Enter UPC Code").Wait("=== UPCPage").Do("back").Wait("=== ScannerView");
