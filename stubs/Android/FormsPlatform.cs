@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms' Android platform: Forms.Init over a headless Device.PlatformServices,
 // the activity that loads the app, the web view renderer and the renderer lookup.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;

@@ -477,7 +477,6 @@ namespace Android
             {
                 try
                 {
-                    var writer = new ZXing.Rendering.PixelDataRenderer();
                     var pixels = new BarcodeWriterPixelData { Format = format, Options = { Width = 400, Height = 120, Margin = 10 } }.Write(code);
                     return new RGBLuminanceSource(pixels.Pixels, pixels.Width, pixels.Height, RGBLuminanceSource.BitmapFormat.BGRA32);
                 }
