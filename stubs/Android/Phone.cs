@@ -163,7 +163,7 @@ namespace Android
                     page.SendAppearing();
                 }
             }
-            var key = string.Join(",", shown.Select(RuntimeHelpers.GetHashCode)) + "|" + dialogs.Count + "|" + string.Join(",", WebViews(shown[0]).Select(w => Renderer(w).Control.Url + Renderer(w).Control.Title));
+            var key = string.Join(",", shown.Select(RuntimeHelpers.GetHashCode)) + "|" + string.Join(",", dialogs.Select(d => d.Message)) + "|" + string.Join(",", WebViews(shown[0]).Select(w => Renderer(w).Control.Url + Renderer(w).Control.Title));
             if (key != shownKey)
             {
                 shownKey = key;
