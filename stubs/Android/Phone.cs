@@ -461,7 +461,7 @@ namespace Android
 
         Target Find(Page page, string name, string kinds)
         {
-            var targets = Targets(page).Where(t => (t.Act != null || kinds.Contains(t.Kind)) && (kinds == "" || kinds.Contains(t.Kind))).ToList();
+            var targets = Targets(page).Where(t => kinds == "" ? t.Act != null : kinds.Split(',').Contains(t.Kind)).ToList();
             bool Is(Target t, Func<string, bool> test) => new[] { t.Name, t.Text, System.IO.Path.GetFileNameWithoutExtension(t.Name ?? "") }.Any(k => !string.IsNullOrEmpty(k) && test(k));
             return targets.FirstOrDefault(t => Is(t, k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)))
                 ?? targets.FirstOrDefault(t => Is(t, k => k.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0));
