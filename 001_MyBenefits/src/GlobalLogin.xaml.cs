@@ -98,11 +98,14 @@ namespace MyBenefits
             loader.IsVisible = true;
             try
             {
-                await App.WebService.RegisterDevice();
-                await Navigation.PushAsync(new WebViewUrl(Constants.otherLoginUrl));
+                if (await App.WebService.RegisterDevice())
+                    await Navigation.PushAsync(new WebViewUrl(Constants.otherLoginUrl));
+                else
+                    Constants.Alert("Registration Error", "Mobile device was not Registered", "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Constants.Alert("Error", ex.ToString(), "Ok");
             }
             loader.IsVisible = false;
             content.IsEnabled = true;
@@ -123,6 +126,8 @@ namespace MyBenefits
                     // a second offline notice.
                     await Navigation.PushModalAsync(new InternetCheck());
                 }
+                // Unsubscribing first keeps a single handler however often the page appears.
+                Xamarin.Essentials.Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
                 Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
                 #endregion
@@ -181,8 +186,9 @@ namespace MyBenefits
 
         private void Call_Clicked(object sender, EventArgs e)
         {
-            // The stored phone text is appended as-is after the +1 country code.
-            Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "")));
+            // The stored phone text is appended after the +1 country code, without a note such as
+            // " (TTY: 711)" after the number.
+            Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "").Split(new[] { " (" }, StringSplitOptions.None)[0]));
         }
 
         private async void Info_Clicked(object sender, EventArgs e)

@@ -11,6 +11,8 @@ namespace MyBenefits
 {
     public partial class SplashView : ContentPage
     {
+        bool moved;
+
         public SplashView()
         {
             InitializeComponent();
@@ -39,11 +41,14 @@ namespace MyBenefits
         }
 
         /// <summary>
-        /// Can run twice, once from the timer and once from a connectivity change, and each run
-        /// pushes its own page.
+        /// Runs once each time the page appears, from the timer or from a connectivity change,
+        /// whichever comes first.
         /// </summary>
         async void MovePage()
         {
+            if (moved)
+                return;
+            moved = true;
             try
             {
                 var deviceData = App.Database.GetMemberData();
@@ -62,7 +67,8 @@ namespace MyBenefits
                                 Utilities.Constants.baseUrl = "https://portal-api.example/api/";
                                 Utilities.Constants.URLToLoadSuffix = "member-portal.example/";
                             }
-                            Device.BeginInvokeOnMainThread(async () =>
+                            // Awaited, so a failed call below ends in the catch and not in a crash.
+                            await Device.InvokeOnMainThreadAsync(async () =>
                             {
                                 if (Xamarin.Essentials.Preferences.Get(Utilities.Constants.IsSecurityChecked, false))
                                 {
@@ -110,7 +116,8 @@ namespace MyBenefits
                             await Navigation.PushAsync(new GlobalLogin(false));
                         }
                     }
-                    catch { }
+                    // A regained connection tries again.
+                    catch { moved = false; }
                 });
             }
             catch (Exception)
@@ -122,6 +129,7 @@ namespace MyBenefits
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            moved = false;
             // The callback fires every second and calls MovePage on its second tick, about two
             // seconds after the page appears.
             int i = 0;

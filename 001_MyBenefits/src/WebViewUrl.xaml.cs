@@ -337,6 +337,8 @@ namespace MyBenefits
                     await Navigation.PushModalAsync(new InternetCheck());
                 }
             }
+            // Unsubscribing first keeps a single connectivity handler however often the page appears.
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             // The constructor already subscribed, so unsubscribing first keeps a single handler.
             // Without it each appearance would add another handler and run Navigating more than

@@ -142,8 +142,10 @@ namespace Android.Webkit
 
         public async void Reload()
         {
-            if (Url != null)
-                await Fetch(Url, null);
+            if (Url == null)
+                return;
+            Xamarin.Essentials.Platform.Show("[web view reloads " + Url + "]");
+            await Fetch(Url, null);
         }
 
         async Task Fetch(string url, IDictionary<string, string> headers)

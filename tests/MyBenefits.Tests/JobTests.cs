@@ -1,3 +1,8 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace MyBenefits.Tests
@@ -29,8 +34,11 @@ namespace MyBenefits.Tests
             var phone = TestPhone.Launch().SignIn("NB1001");
             phone = phone.Restart("=== SecurityPage");
             phone.Do("tap btn_auth").Wait("Requesting your Biometrics").Do("answer Touch sensor").Wait("alphaplan member portal, signed in");
-            phone = phone.Restart("\"Authentication\"");
-            phone.Do("answer Touch sensor").Wait("https://alphaplan.memberportal.example/MobileUserSilentLogin").Wait("signed in");
+            // A network change during the splash routes once: one prompt, then the portal.
+            phone = phone.Restart("=== SplashView");
+            phone.Do("net off", "net on").Wait("\"Authentication\"").Do("answer Touch sensor").Wait("https://alphaplan.memberportal.example/MobileUserSilentLogin").Wait("signed in");
+            phone.Do("wait 2");
+            Assert.DoesNotContain("\"Authentication\"", phone.Screen);
             phone.Dispose();
         }
 
@@ -66,7 +74,7 @@ namespace MyBenefits.Tests
         public void HelpLineAndMemberIdInfo()
         {
             using var phone = TestPhone.Launch();
-            phone.Do("tap Need help?").Said("[opens tel:+1111-222-3333 (TTY: 711)]");
+            phone.Do("tap Need help?").Said("[opens tel:+1111-222-3333]");
             phone.Do("tap unHide1").Wait("popup InfoPop").Do("tap outside");
             Assert.DoesNotContain("popup", phone.Screen);
         }
@@ -93,10 +101,36 @@ namespace MyBenefits.Tests
             var phone = TestPhone.Launch().SignIn("NB1001").Restart("=== SecurityPage");
             phone.Do("tap Skip Security").Wait("alphaplan member portal /login");
             phone = phone.Restart("=== WebViewUrl");
+            // With the servers out of reach, the splash waits without a crash.
+            phone = OutOfReach(() => phone.Restart("=== SplashView"));
+            Thread.Sleep(3000);
+            Assert.DoesNotContain("[app error]", phone.Output);
             phone.Dispose();
             phone = TestPhone.Launch().SignIn("CT2002").Restart("=== SecurityPage");
             phone.Do("sensor off", "tap btn_auth").Wait("No Security enabled").Do("answer Ok").Wait("betaplan member portal /login");
             phone.Dispose();
+            // Skip with the servers out of reach leads to login.
+            phone = TestPhone.Launch().SignIn("NB1001");
+            phone = OutOfReach(() => phone.Restart("=== SecurityPage"));
+            phone.Do("tap Skip Security").Wait("=== GlobalLogin");
+            phone.Dispose();
+        }
+
+        /// <summary>
+        /// Starts the app with its web requests sent to a closed port, so no server answers it.
+        /// </summary>
+        static TestPhone OutOfReach(Func<TestPhone> start)
+        {
+            var proxy = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+            try
+            {
+                return start();
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
+            }
         }
 
         [Fact]
@@ -105,6 +139,9 @@ namespace MyBenefits.Tests
             using var phone = TestPhone.Launch().SignIn("NB1001");
             phone.Do("open https://alphaplan.memberportal.example/upc").Wait("=== UPCPage").Do("back").Wait("=== WebViewUrl");
             phone.Do("open https://alphaplan.memberportal.example/scanner").Wait("=== ScannerView").Do("back").Wait("=== WebViewUrl");
+            phone.Do("net off").Wait("=== InternetCheck").Do("net on").Said("[web view reloads").Wait("=== WebViewUrl");
+            Thread.Sleep(500);
+            Assert.Single(Regex.Matches(phone.Output, "web view reloads"));
             phone.Do("open https://alphaplan.memberportal.example/logout").Wait("=== GlobalLogin");
         }
 
@@ -206,6 +243,10 @@ namespace MyBenefits.Tests
             phone.Do("open https://alphaplan.memberportal.example/upc").Wait("=== UPCPage").Wait("popup RetailCheckPopUp").Do("tap close");
             phone.Do("back").Wait("=== WebViewLogin").Do("open https://alphaplan.memberportal.example/scanner").Wait("popup RetailCheckPopUp").Do("tap close");
             phone.Do("open https://alphaplan.memberportal.example/logout").Wait("=== GlobalLogin");
+            // The retailer's Continue opens a second UPC search; the product leaves no page under it.
+            phone.Show("MyBenefits.Views.WebViewLogin", "https://alphaplan.memberportal.example/").Wait("=== WebViewLogin");
+            phone.Do("open https://alphaplan.memberportal.example/upc").Wait("popup RetailCheckPopUp").Do("tap others", "tap Continue");
+            phone.Do("type upc 036000291452", "tap Search").Wait("=== Product").Do("back").Said("[the app closes]");
         }
 
         [Fact]

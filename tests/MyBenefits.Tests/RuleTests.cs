@@ -95,6 +95,8 @@ namespace MyBenefits.Tests
             Assert.EndsWith("&&redirectPath=/register", await RedirectUrl("NEW4004"));
             Assert.Equal("https://deltaplan.memberportal.example/", await RedirectUrl("OLD5005"));
             Assert.Equal("", await RedirectUrl("NOBODY"));
+            App.Database.AddMember(new DeviceData { deviceId = DeviceId, deviceDomain = "alphaplan" });
+            Assert.Equal("https://alphaplan.memberportal.example/", await App.WebService.GetRedirectURL("NOBODY", false));
             Assert.Equal("Mobile device was not Registered", await RedirectUrl("NB1001", ""));
         }
 

@@ -127,7 +127,7 @@ namespace MyBenefits.Tests
             return this;
         }
 
-        string Output
+        public string Output
         {
             get { lock (output) return output.ToString(); }
         }

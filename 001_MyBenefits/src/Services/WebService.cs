@@ -306,7 +306,7 @@ namespace MyBenefits.Services
                         return ("Mobile device was not Registered");
                     }
                 }
-                if (!string.IsNullOrEmpty(carrierData[0].subDomain))
+                if (carrierData.Count > 0 && !string.IsNullOrEmpty(carrierData[0].subDomain))
                 {
                     // Fire-and-forget: the phone number is saved whenever it arrives, and the URL
                     // is built without waiting for it.
@@ -362,11 +362,12 @@ namespace MyBenefits.Services
                 }
 
                 // This is reached only when no subdomain was found. The device domain stored
-                // locally is used instead.
+                // locally is used instead, when there is one.
                 if (string.IsNullOrEmpty(urlConstructed))
                 {
                     var memberData = App.Database.GetMemberData();
-                    urlConstructed = $"https://{memberData.deviceDomain}.{Constants.URLToLoadSuffix}";
+                    if (!string.IsNullOrEmpty(memberData?.deviceDomain))
+                        urlConstructed = $"https://{memberData.deviceDomain}.{Constants.URLToLoadSuffix}";
                 }
 
                 return urlConstructed;
@@ -411,8 +412,8 @@ namespace MyBenefits.Services
         }
 
         /// <summary>
-        /// Success requires no message and a non-empty deviceId in the reply. The locally built
-        /// request object, not the reply, is what gets stored.
+        /// Success requires no message and a non-empty deviceId in the reply. The reply, with the
+        /// id and domain the server holds, is what gets stored.
         /// </summary>
         public async Task<bool> RegisterDevice()
         {
@@ -433,7 +434,7 @@ namespace MyBenefits.Services
                 }
                 else
                 {
-                    App.Database.AddMember(devicedata);
+                    App.Database.AddMember(device);
                     return true;
                 }
             }

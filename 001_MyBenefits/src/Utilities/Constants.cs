@@ -89,16 +89,16 @@ namespace MyBenefits.Utilities
         }
         public static void RemoveAllExceptWebView()
         {
-            // Keys are page types, so a type that appears twice in the stack makes Add throw. The
-            // top page is never collected and stays on the stack.
-            Dictionary<Type, Page> pagesDict = new Dictionary<Type, Page>();
+            // Each page is kept with its type, so pages of one type that appear twice are all
+            // removed. The top page is never collected and stays on the stack.
+            List<KeyValuePair<Type, Page>> pagesDict = new List<KeyValuePair<Type, Page>>();
             Type view = typeof(WebViewUrl);
             for (int i = 0; i < Application.Current.MainPage.Navigation.NavigationStack.Count - 1; i++)
             {
                 var page = Application.Current.MainPage.Navigation.NavigationStack[i];
                 Type type = page.GetType();
 
-                pagesDict.Add(type, Application.Current.MainPage.Navigation.NavigationStack[i]);
+                pagesDict.Add(new KeyValuePair<Type, Page>(type, Application.Current.MainPage.Navigation.NavigationStack[i]));
             }
             foreach (var kvp in pagesDict)
             {

@@ -46,7 +46,7 @@ namespace MyBenefits.Views
             {
                 if (await DisplayAlert("Exit App!", "Do you want to exit the application?", "Yes", "No"))
                 {
-                    Process.GetCurrentProcess().CloseMainWindow();
+                    Process.GetCurrentProcess().Kill();
                 }
             });
             // Returning true consumes the back press, so the notice is never popped by the back

@@ -82,7 +82,7 @@ namespace MyBenefits.Views
         {
             // The stored number is dialled with a +1 prefix, so it must be saved without a country
             // code.
-            Xamarin.Essentials.Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "")));
+            Xamarin.Essentials.Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "").Split(new[] { " (" }, StringSplitOptions.None)[0]));
         }
     }
 }

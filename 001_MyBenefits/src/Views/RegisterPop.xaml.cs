@@ -58,7 +58,7 @@ namespace MyBenefits.Views
         private void Call_Clicked(object sender, EventArgs e)
         {
             // With no stored number the link is just "tel:+1".
-            Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "")));
+            Launcher.OpenAsync(new Uri("tel:+1" + Preferences.Get(Constants.PhoneNumber, "").Split(new[] { " (" }, StringSplitOptions.None)[0]));
         }
 
         private async void Info_Clicked(object sender, EventArgs e)

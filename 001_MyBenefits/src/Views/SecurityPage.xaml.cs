@@ -48,6 +48,11 @@ namespace MyBenefits.Views
 					return;
 				}
 			}
+			// After a successful check the stored domain is opened, as on the splash screen.
+			if (string.IsNullOrEmpty(redirectUrl))
+			{
+				redirectUrl = "https://" + App.Database.GetMemberData().deviceDomain + "." + Constants.URLToLoadSuffix;
+			}
 			await Navigation.PushAsync(new WebViewUrl(redirectUrl));
 		}
 
@@ -97,8 +102,13 @@ namespace MyBenefits.Views
 			App.Database.DeleteData();
 			di.deviceJITToken = "";
 			App.Database.AddMember(di);
-			// Only the skip path re-registers the device with the cleared token.
-			await App.WebService.DeviceRegisterAdd(di);
+			// Only the skip path re-registers the device with the cleared token. When the server is
+			// out of reach, the redirect below comes back empty and leads to login.
+			try
+			{
+				await App.WebService.DeviceRegisterAdd(di);
+			}
+			catch { }
 			var redirectUrl = await App.WebService.GetRedirectURL(Preferences.Get(Constants.MemberId, ""), false);
 			if (string.IsNullOrEmpty(redirectUrl))
 			{
