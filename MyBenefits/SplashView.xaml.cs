@@ -21,7 +21,7 @@ namespace MyBenefits
             // navigation without waiting for the timer.
             Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             string currentVer = VersionTracking.CurrentVersion;
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 currentVer = VersionTracking.CurrentBuild + "." + currentVer;
             }
@@ -172,7 +172,7 @@ namespace MyBenefits
                 // Android enables the device-credential fallback only for the second try; iOS
                 // enables it from the first.
                 var config = new AuthenticationRequestConfiguration("Authentication", " ");
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     config.AllowAlternativeAuthentication = true;
                 }
@@ -183,7 +183,7 @@ namespace MyBenefits
                 }
                 else
                 {
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         config.AllowAlternativeAuthentication = true;
                     }

@@ -46,7 +46,7 @@ namespace MyBenefits
             // Messages from App are handled only when the platform is not Android. On Android the
             // web view's own Navigating and Navigated events drive the same logic.
             MessagingCenter.Subscribe<App, UrlReDirect>(this, Constants.interAppCommunioForNavigation, async (sender, arg) => {
-                if (Device.RuntimePlatform != "Android")
+                if (Device.RuntimePlatform != Device.Android)
                 {
                     if (!arg.isComplete)
                         Navigating(arg.url);
@@ -62,7 +62,7 @@ namespace MyBenefits
             {
                 // On iOS these URLs are opened in a separate TestWebView page, and nothing else in
                 // this method runs for them.
-                if (url.Contains("members.drarito") && Device.RuntimePlatform == "iOS")
+                if (url.Contains("members.drarito") && Device.RuntimePlatform == Device.iOS)
                 {
                     await Navigation.PushAsync(new TestWebView(url));
                     return;
@@ -72,7 +72,7 @@ namespace MyBenefits
                 if (url.ToLower().Contains("mobileusersilentlogin"))
                 {
                     auth.IsVisible = true;
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         webView2.IsVisible = true;
                     }
@@ -94,7 +94,7 @@ namespace MyBenefits
                 // search and not the scanner.
                 if (url.ToLower().Contains("upc"))
                 {
-                    if(Device.RuntimePlatform == "Android")
+                    if(Device.RuntimePlatform == Device.Android)
                     {
                         // Android lets the trigger URL load, so the web view steps back to keep
                         // the portal page under the native screen. iOS has already cancelled the
@@ -108,7 +108,7 @@ namespace MyBenefits
                 }
                 else if (url.ToLower().Contains("scanner"))
                 {
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         webView.GoBack();
                     }
@@ -120,7 +120,7 @@ namespace MyBenefits
                 else if (!url.ToLower().Contains("mobileusersilentlogin") && !string.IsNullOrEmpty(deviceData.deviceJITToken))
                 {
                     // On Android any URL containing "login" is treated as a logout.
-                    if (url.ToLower().Contains("logout") || (Device.RuntimePlatform == "Android" && url.ToLower().Contains("login")))
+                    if (url.ToLower().Contains("logout") || (Device.RuntimePlatform == Device.Android && url.ToLower().Contains("login")))
                     {
                         // This guard makes sure GlobalLogin is pushed at most once for this page
                         // instance. The flag is never reset here.
@@ -202,7 +202,7 @@ namespace MyBenefits
                 return;
             // On iOS the page load is cancelled so the web view stays on the current page while
             // the native screen opens.
-            if ((e.Url.ToLower().Contains("upc") || e.Url.ToLower().Contains("scanner")) && Device.RuntimePlatform == "iOS")
+            if ((e.Url.ToLower().Contains("upc") || e.Url.ToLower().Contains("scanner")) && Device.RuntimePlatform == Device.iOS)
             {
                 e.Cancel = true;
             }
@@ -216,7 +216,7 @@ namespace MyBenefits
                 // On iOS, finishing on the silent-login URL means the sign-in did not redirect
                 // onward, so the user is sent back to login. Device details are still refreshed
                 // afterwards.
-                if (url.ToLower().Contains("mobileusersilentlogin") && Device.RuntimePlatform == "iOS")
+                if (url.ToLower().Contains("mobileusersilentlogin") && Device.RuntimePlatform == Device.iOS)
                 {
                     await Navigation.PushAsync(new GlobalLogin(false));
                     Constants.Alert("Authentication error", "Please re-Login.", "OK");
@@ -257,7 +257,7 @@ namespace MyBenefits
                 deviceData = App.Database.GetMemberData();
                 // webView2 is loaded only once, when its Source is still null, and only on iOS
                 // with both a domain and a token. Later navigations leave it alone.
-                if (!string.IsNullOrEmpty(response.deviceDomain) && !string.IsNullOrEmpty(response.deviceJITToken) && webView2.Source == null && "iOS" == Device.RuntimePlatform)
+                if (!string.IsNullOrEmpty(response.deviceDomain) && !string.IsNullOrEmpty(response.deviceJITToken) && webView2.Source == null && Device.iOS == Device.RuntimePlatform)
                 {
                     webView2.Source = url;
                     webView2.IsVisible = true;
@@ -271,7 +271,7 @@ namespace MyBenefits
                     // iOS web view.
                     await webView2.EvaluateJavaScriptAsync(injectedJavaScript);
                 }
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     auth.IsVisible = false;
                 }
@@ -283,7 +283,7 @@ namespace MyBenefits
                 
                 // On Android the progress bar is kept while the silent-login page is active. It is
                 // cleared on the first later navigation away from that URL.
-                if(url.ToLower().Contains("mobileusersilentlogin") && Device.RuntimePlatform == "Android")
+                if(url.ToLower().Contains("mobileusersilentlogin") && Device.RuntimePlatform == Device.Android)
                 {
                     isMobilogin = true;
                 }
@@ -293,7 +293,7 @@ namespace MyBenefits
                     progressBar.Progress = 1;
                     progressBar.IsVisible = false;
                 }
-                if (Device.RuntimePlatform == "iOS" || !isMobilogin)
+                if (Device.RuntimePlatform == Device.iOS || !isMobilogin)
                 {
                     progressBar.Progress = 1;
                     progressBar.IsVisible = false;
@@ -392,7 +392,7 @@ namespace MyBenefits
         {
             // On Android the hardware back button walks the web view history and is always
             // consumed, so it never pops this page.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 webView.GoBack();
                 return true;

@@ -36,8 +36,8 @@ namespace MyBenefits.Views
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     labelVer.Text = "You are not using the most recent version of this application. For an improved experience, please proceed to your ";
-                    // Only "iOS" names the App Store; every other platform is told Play Store.
-                    labelVer.Text += Device.RuntimePlatform == "iOS" ? "App" : "Play"; labelVer.Text += " Store and download the latest version.";
+                    // Only iOS names the App Store; every other platform is told Play Store.
+                    labelVer.Text += Device.RuntimePlatform == Device.iOS ? "App" : "Play"; labelVer.Text += " Store and download the latest version.";
                     header.Text = "Update Available";
                  });
                 btnCont.Text = "Update";
@@ -58,7 +58,7 @@ namespace MyBenefits.Views
             if (string.IsNullOrEmpty(headerText))
             {
 
-                     if (Device.RuntimePlatform == "iOS")
+                     if (Device.RuntimePlatform == Device.iOS)
                      {
                             await Xamarin.Essentials.Browser.OpenAsync("https://apps.apple.com/us/app/mybenefits-portal/id0000000000",
                                                        BrowserLaunchMode.External);

@@ -36,7 +36,7 @@ namespace MyBenefits.Views
             var status = await Permissions.CheckStatusAsync<Permissions.Camera>();
             if(status == PermissionStatus.Denied || status == PermissionStatus.Disabled || status == PermissionStatus.Unknown)
             {
-                if(Device.RuntimePlatform =="iOS")
+                if(Device.RuntimePlatform ==Device.iOS)
                 {
                     Device.BeginInvokeOnMainThread(async () => {
                         await Application.Current.MainPage.Navigation.PushModalAsync(new AlertPage("Permssion not granted", "Please turn on camera permission in settings app of the device and relaunch the app. Permission was not accepted previously.", "Ok"));
@@ -45,7 +45,7 @@ namespace MyBenefits.Views
                 }
                 // On iOS the alert is queued before this pop and on Android after it.
                 await Application.Current.MainPage.Navigation.PopAsync();
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     Device.BeginInvokeOnMainThread(async () => {
                         await Application.Current.MainPage.Navigation.PushModalAsync(new AlertPage("Permssion not granted", "Please turn on camera permission in settings app of the device and relaunch the app. Permission was not accepted previously.", "Ok"));
