@@ -143,15 +143,13 @@ namespace MyBenefits
                 // update prompt takes priority over the info notice.
                 if (await Constants.CheckLatestVersion() && !popOpen)
                 {
-                    var pop = PopupNavigation.Instance;
                     popOpen = true;
-                    await pop.PushAsync(new InAppUpdateViewPopUp("", ""), true);
+                    await PopupNavigation.Instance.PushAsync(new InAppUpdateViewPopUp("", ""), true);
                 }
                 if (!string.IsNullOrEmpty(Constants.infoPopUpHeader) && !popOpen)
                 {
-                    var pop = PopupNavigation.Instance;
                     popOpen = true;
-                    await pop.PushAsync(new InAppUpdateViewPopUp(Constants.infoPopUpHeader, Constants.infoPopUpContent), true);
+                    await PopupNavigation.Instance.PushAsync(new InAppUpdateViewPopUp(Constants.infoPopUpHeader, Constants.infoPopUpContent), true);
                 }
             }
             catch (Exception e)

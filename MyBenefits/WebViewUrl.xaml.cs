@@ -168,9 +168,8 @@ namespace MyBenefits
                 }
                 else
                 {
-                    IPopupNavigation popupNavigation = PopupNavigation.Instance;
                     popOpen = true;
-                    await popupNavigation.PushAsync(new InAppUpdateViewPopUp(Constants.UPCHeader, Constants.UPCContent));
+                    await _popup.PushAsync(new InAppUpdateViewPopUp(Constants.UPCHeader, Constants.UPCContent));
                 }
             }
             else
@@ -188,9 +187,8 @@ namespace MyBenefits
                 }
                 else
                 {
-                    IPopupNavigation popupNavigation = PopupNavigation.Instance;
                     popOpen = true;
-                    await popupNavigation.PushAsync(new InAppUpdateViewPopUp(Constants.UPCHeader, Constants.UPCContent));
+                    await _popup.PushAsync(new InAppUpdateViewPopUp(Constants.UPCHeader, Constants.UPCContent));
                 }
             }
         }
@@ -303,15 +301,13 @@ namespace MyBenefits
                     // priority over the info popup.
                     if (Constants.ShowVersionPop && !popOpen)
                 {
-                    IPopupNavigation popupNavigation = PopupNavigation.Instance;
                     popOpen = true;
-                    await popupNavigation.PushAsync(new InAppUpdateViewPopUp("", ""));
+                    await _popup.PushAsync(new InAppUpdateViewPopUp("", ""));
                 }
                 else if (!string.IsNullOrEmpty(Constants.infoPopUpHeader) && !popOpen)
                 {
-                    IPopupNavigation popupNavigation = PopupNavigation.Instance;
                     popOpen = true;
-                    await popupNavigation.PushAsync(new InAppUpdateViewPopUp(Constants.infoPopUpHeader, Constants.infoPopUpContent));
+                    await _popup.PushAsync(new InAppUpdateViewPopUp(Constants.infoPopUpHeader, Constants.infoPopUpContent));
                 }
             }
             catch (Exception e)

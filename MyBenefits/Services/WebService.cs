@@ -40,7 +40,7 @@ namespace MyBenefits.Services
 
                     if (result.didError)
                     {
-                        return new ProductModal() { message = result.message }; ;
+                        return new ProductModal() { message = result.message };
                     }
                     if (result.model == null)
                     {
@@ -142,7 +142,7 @@ namespace MyBenefits.Services
 
                     if (result.didError)
                     {
-                        return new DeviceData() { message = result.message }; ;
+                        return new DeviceData() { message = result.message };
                     }
 
                     // ToLower lets "False" and "FALSE" match as well.
@@ -174,7 +174,7 @@ namespace MyBenefits.Services
 
                     if (result.didError)
                     {
-                        return new DeviceData() { message = result.message }; ;
+                        return new DeviceData() { message = result.message };
                     }
                     if (result.model == null)
                     {
@@ -296,7 +296,7 @@ namespace MyBenefits.Services
                 // whether the token handshake is skipped.
                 if (carrierData.Exists(x => x.benefitValueSource?.ToLower().Contains("fis") == true))
                 {
-                    Xamarin.Essentials.Preferences.Set(Constants.isFIS, true);
+                    Preferences.Set(Constants.isFIS, true);
                 }
                 if (isRegister)
                 {
@@ -310,7 +310,7 @@ namespace MyBenefits.Services
                 {
                     // Fire-and-forget: the phone number is saved whenever it arrives, and the URL
                     // is built without waiting for it.
-                    var t = Task.Run(async () =>
+                    _ = Task.Run(async () =>
                     {
                         var result = await CarrierConfig(new CarrierConfig(), carrierData[0].subDomain);
                         if (result != null && !string.IsNullOrEmpty(result.phone))
@@ -420,7 +420,6 @@ namespace MyBenefits.Services
             try
             {
                 var devicedata = new DeviceData();
-                var connectivity = Connectivity.NetworkAccess;
                 devicedata.modelType = DeviceInfo.Model;
                 devicedata.os = DeviceInfo.Platform.ToString();
                 // An empty deviceId is sent when no ID has been saved yet.

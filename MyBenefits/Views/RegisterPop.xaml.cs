@@ -63,7 +63,7 @@ namespace MyBenefits.Views
 
         private async void Info_Clicked(object sender, EventArgs e)
         {
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new InfoPop(), true);
+            await PopupNavigation.Instance.PushAsync(new InfoPop(), true);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace MyBenefits.Views
         private void Flash_Clicked(object sender, EventArgs e)
         {
             scanView.ToggleTorch();
-            flashBtn.IconImageSource = ((scanView.IsTorchOn)) ? "flash_off" : "flash.png";
+            flashBtn.IconImageSource = scanView.IsTorchOn ? "flash_off" : "flash.png";
         }
 
         private void BackButton_Clicked(object sender, EventArgs e)

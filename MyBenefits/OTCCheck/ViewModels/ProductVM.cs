@@ -184,7 +184,7 @@ namespace OTCCheck.ViewModels
             {
                 // The image source below is always non-empty because of the fixed prefix. This
                 // flag is what hides the image when mediaURL is null or empty.
-                ImgVisibility = !string.IsNullOrEmpty(response.mediaURL) ? true : false;
+                ImgVisibility = !string.IsNullOrEmpty(response.mediaURL);
                  ImgSource = "https://cdn.example/otc-container/Products_List_2021_Live1-1" + response.mediaURL;
 
                  ProdTitle = response.title;
@@ -192,7 +192,7 @@ namespace OTCCheck.ViewModels
                 // including null, is treated as not eligible.
                 ElegibleTitle = response.eligible == "1" ? "eligible" : "not";
                 // ProdFound follows eligibility, not whether a response was returned.
-                ProdFound = response.eligible == "1" ? true : false;
+                ProdFound = response.eligible == "1";
                 // These use "N/A" because the setters ignore empty input, which would otherwise
                 // leave the fields null.
                 Category = string.IsNullOrEmpty(response.category) ? "N/A" : response.category;
