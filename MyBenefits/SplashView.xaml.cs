@@ -73,18 +73,18 @@ namespace MyBenefits
                                 if (Xamarin.Essentials.Preferences.Get(Utilities.Constants.IsSecurityChecked, false))
                                 {
                                     string url = "";
-                                    bool value = false;
-                                    // With security off, value stays false, so the device is
-                                    // always re-registered and the redirect URL is fetched.
+                                    bool authenticated = false;
+                                    // With security off, authenticated stays false, so the device
+                                    // is always re-registered and the redirect URL is fetched.
                                     if (Xamarin.Essentials.Preferences.Get(Utilities.Constants.IsSecurityEnabled, false))
                                     {
-                                        value = await TryAuth();
+                                        authenticated = await TryAuth();
                                     }
 
                                     // A failed or skipped check clears the stored token, rewrites
                                     // the record and registers again before asking the server
                                     // where to go.
-                                    if (!value)
+                                    if (!authenticated)
                                     {
                                         App.Database.DeleteData();
                                         deviceData.deviceJITToken = "";

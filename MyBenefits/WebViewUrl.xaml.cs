@@ -27,7 +27,7 @@ namespace MyBenefits
         DeviceData deviceData = new DeviceData();
         bool isNative = false;
         bool logOutNavigated = false;
-        bool isMobilogin = false;
+        bool isSilentLogin = false;
         public WebViewUrl(string redirectUrl = "")
         {
             SubscribeMessages();
@@ -283,23 +283,23 @@ namespace MyBenefits
                 // cleared on the first later navigation away from that URL.
                 if(url.ToLower().Contains("mobileusersilentlogin") && Device.RuntimePlatform == Device.Android)
                 {
-                    isMobilogin = true;
+                    isSilentLogin = true;
                 }
-                if (isMobilogin && !url.ToLower().Contains("mobileusersilentlogin"))
+                if (isSilentLogin && !url.ToLower().Contains("mobileusersilentlogin"))
                 {
-                    isMobilogin = false;
+                    isSilentLogin = false;
                     progressBar.Progress = 1;
                     progressBar.IsVisible = false;
                 }
-                if (Device.RuntimePlatform == Device.iOS || !isMobilogin)
+                if (Device.RuntimePlatform == Device.iOS || !isSilentLogin)
                 {
                     progressBar.Progress = 1;
                     progressBar.IsVisible = false;
                 }
 
-                    // popOpen allows at most one popup per page instance. The version popup takes
-                    // priority over the info popup.
-                    if (Constants.ShowVersionPop && !popOpen)
+                // popOpen allows at most one popup per page instance. The version popup takes
+                // priority over the info popup.
+                if (Constants.ShowVersionPop && !popOpen)
                 {
                     popOpen = true;
                     await _popup.PushAsync(new InAppUpdateViewPopUp("", ""));

@@ -232,12 +232,12 @@ namespace MyBenefits.Services
             }
 
         }
-        public async Task<RedirectToken> InsertRedirectEnvlope(RedirectTokenRequest data, string baseuRL)
+        public async Task<RedirectToken> InsertRedirectEnvlope(RedirectTokenRequest data, string baseUrl)
         {
             // The same base URL can be reused from the Mobile routes, since "Mobile" in it is
             // swapped for "Login" before "Login/" is appended.
-            baseuRL = baseuRL.Replace("Mobile", "Login");
-            var ServiceUrl = $"{baseuRL}Login/InsertRedirectEnvlope";
+            baseUrl = baseUrl.Replace("Mobile", "Login");
+            var ServiceUrl = $"{baseUrl}Login/InsertRedirectEnvlope";
             var httpContent = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 
             try
@@ -271,7 +271,7 @@ namespace MyBenefits.Services
                 // Both services are queried one after the other. If both succeed, the second one's
                 // data wins, because it is assigned last.
                 var carrierDataNB = await GetCarrierInfo(memberId, "https://service-one.example/api/");
-                var respNB = await GetCarrierInfo(memberId, "https://service-two.example/api/");
+                var carrierDataCaltara = await GetCarrierInfo(memberId, "https://service-two.example/api/");
                 var carrierData = new List<CarrierData>();
 
                 var isCaltara = false;
@@ -281,12 +281,12 @@ namespace MyBenefits.Services
                     carrierData = carrierDataNB;
                 }
 
-                if (string.IsNullOrEmpty(respNB[0].message))
+                if (string.IsNullOrEmpty(carrierDataCaltara[0].message))
                 {
                     // This changes static Constants and persisted preferences, so every later call
                     // in the app uses the second service and its portal suffix.
                     Preferences.Set(Constants.IsCaltara, true);
-                    carrierData = respNB;
+                    carrierData = carrierDataCaltara;
                     isCaltara = true;
                     Constants.baseUrl = "https://service-two.example/api/";
                     Constants.URLToLoadSuffix = "benefits-portal.example/";

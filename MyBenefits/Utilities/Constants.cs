@@ -91,16 +91,16 @@ namespace MyBenefits.Utilities
         {
             // Each page is kept with its type, so pages of one type that appear twice are all
             // removed. The top page is never collected and stays on the stack.
-            List<KeyValuePair<Type, Page>> pagesDict = new List<KeyValuePair<Type, Page>>();
+            List<KeyValuePair<Type, Page>> pages = new List<KeyValuePair<Type, Page>>();
             Type view = typeof(WebViewUrl);
             for (int i = 0; i < Application.Current.MainPage.Navigation.NavigationStack.Count - 1; i++)
             {
                 var page = Application.Current.MainPage.Navigation.NavigationStack[i];
                 Type type = page.GetType();
 
-                pagesDict.Add(new KeyValuePair<Type, Page>(type, Application.Current.MainPage.Navigation.NavigationStack[i]));
+                pages.Add(new KeyValuePair<Type, Page>(type, Application.Current.MainPage.Navigation.NavigationStack[i]));
             }
-            foreach (var kvp in pagesDict)
+            foreach (var kvp in pages)
             {
                 if (kvp.Key != view)
                 {

@@ -37,10 +37,10 @@ namespace MyBenefits.Views
 				this.IsEnabled = false;
 				// Read the member before DeleteData so the same record can be re-added with an
 				// empty token.
-				var di = App.Database.GetMemberData();
+				var deviceData = App.Database.GetMemberData();
 				App.Database.DeleteData();
-				di.deviceJITToken = "";
-				App.Database.AddMember(di);
+				deviceData.deviceJITToken = "";
+				App.Database.AddMember(deviceData);
 				redirectUrl = await App.WebService.GetRedirectURL(Preferences.Get(Constants.MemberId, ""), false);
 				if (string.IsNullOrEmpty(redirectUrl))
 				{
@@ -98,15 +98,15 @@ namespace MyBenefits.Views
 			// Disabling the page blocks repeated taps while the awaited calls run.
 			this.IsEnabled = false;
 			actInd.IsVisible = true;
-			var di = App.Database.GetMemberData();
+			var deviceData = App.Database.GetMemberData();
 			App.Database.DeleteData();
-			di.deviceJITToken = "";
-			App.Database.AddMember(di);
+			deviceData.deviceJITToken = "";
+			App.Database.AddMember(deviceData);
 			// Only the skip path re-registers the device with the cleared token. When the server is
 			// out of reach, the redirect below comes back empty and leads to login.
 			try
 			{
-				await App.WebService.DeviceRegisterAdd(di);
+				await App.WebService.DeviceRegisterAdd(deviceData);
 			}
 			catch { }
 			var redirectUrl = await App.WebService.GetRedirectURL(Preferences.Get(Constants.MemberId, ""), false);
